@@ -2,7 +2,7 @@ using System.Windows.Forms;
 
 namespace VeldaNix.Flashers.Fuu
 {
-    public class FuuLib_RX62NUBL : FuuLib
+    public partial class FuuLib_RX62NUBL : FuuLib
     {
         public static string GetVersion()
         {

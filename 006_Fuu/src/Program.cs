@@ -14,7 +14,6 @@ using VeldaNix.LibCs.Windows.WMI;
 using VeldaNix.PCSC;
 using VeldaNix.Bluetooth;
 using VeldaNix.Flashers.Fuu;
-using VeldaNix.Flashers.Fuu.BGMGBL;
 using VeldaNix.Bluetooth.BLE;
 
 namespace Fuu
@@ -236,8 +235,19 @@ namespace Fuu
                     goto FIN;
                 }
 
+                // The native libraries and the flashers call these while Flash runs: they are
+                // kept alive until it returns.
+                FuuLib.CBInformation cbInformation = line => Logger.Info(line.TrimEnd());
+                FuuLib.CBVerbose cbVerbose = line => Logger.Info(line.TrimEnd());
+                FuuLib.CBProgress cbProgress = percent => Logger.Info(percent + "%");
+                lib.SetCallbacks(cbInformation, cbVerbose, cbProgress);
+
                 Logger.Trace("Flashing...");
-                if (!lib.Flash())
+                bool flashed = lib.Flash();
+                GC.KeepAlive(cbInformation);
+                GC.KeepAlive(cbVerbose);
+                GC.KeepAlive(cbProgress);
+                if (!flashed)
                 {
                     Logger.Trace("Failed");
                     error = "Failed to Flash the product.";
@@ -256,7 +266,7 @@ namespace Fuu
                 Application.SetCompatibleTextRenderingDefault(false);
                 // This branch runs only when project is null, so the form starts without a
                 // project.
-                Application.Run(new MainForm(args, showSplash, project, isConsoleVisible));
+                Application.Run(new FlashForm(args, showSplash, project, isConsoleVisible));
 
                 Logger.Info("UI has exited.");
             }

@@ -1,7 +1,6 @@
 using VeldaNix.Bluetooth;
 using VeldaNix.Bluetooth.BLE;
 using VeldaNix.Flashers.Fuu;
-using VeldaNix.Flashers.Fuu.BGMGBL;
 using VeldaNix.LibCs;
 using VeldaNix.LibCs.Windows;
 using VeldaNix.LibCs.Windows.WMI;

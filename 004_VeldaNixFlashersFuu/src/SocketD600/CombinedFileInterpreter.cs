@@ -146,7 +146,7 @@ namespace VeldaNix.Flashers.Fuu.SocketD600
 
             bool addToList = false;
 
-            while (i < maxSize)
+            while (i < startingPosition + maxSize)
             {
                 Command c = new Command();
                 addToList = true;

@@ -5,6 +5,7 @@ using System.Net;
 using System.Threading;
 using System.Windows.Forms;
 using System.Web.Script.Serialization;
+using VeldaNix.LibCs;
 
 namespace Fuu.Classes
 {
@@ -35,7 +36,7 @@ namespace Fuu.Classes
         public void GetList(DataReceivedCallback callback, string firmwareId = "")
         {
             // Building the URL request
-            string requestUrl = baseUrl;
+            string requestUrl = AppConfig.ReadSettingString("FirmwaresUrl", baseUrl);
             // An empty argument falls back to the id given to the constructor.
             if (firmwareId.Equals(""))
             {

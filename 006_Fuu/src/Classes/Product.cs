@@ -1,4 +1,4 @@
-using VeldaNix.FuuLib;
+using VeldaNix.Flashers.Fuu;
 using VeldaNix.LibCs;
 using System;
 using System.Collections.Generic;
