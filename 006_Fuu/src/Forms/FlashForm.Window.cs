@@ -259,7 +259,6 @@ namespace Fuu.Forms
 
             // The device preparation may show dialogs, so it runs here on the UI thread; the
             // buttons stay off meanwhile.
-            flashThread = null;
             btnFlash.Enabled = false;
             btnNewProject.Enabled = false;
             lstProjects.Enabled = false;

@@ -304,7 +304,7 @@ namespace Fuu.Forms
             lblStep.Text = "Downloading " + fileName + "...";
             lblStep.Refresh();
 
-            bool downloaded = false;
+            Exception error = null;
             try
             {
                 Directory.CreateDirectory(folder);
@@ -312,17 +312,16 @@ namespace Fuu.Forms
                 {
                     client.DownloadFile(url, file);
                 }
-                downloaded = true;
             }
             catch (Exception ex)
             {
-                Logger.Error("Error while downloading " + url + ": " + ex.ToString());
+                Logger.Error("Error while downloading " + url + ": " + ex.Message);
+                error = ex;
+                // A failed download may leave a partial file behind.
                 if (File.Exists(file))
                 {
                     try { File.Delete(file); } catch (Exception) { }
                 }
-                Cursor = Cursors.Default;
-                FuuUtils.ShowError("Unable to download the firmware: " + ex.Message, "Error", MessageBoxIcon.Error);
             }
             finally
             {
@@ -333,8 +332,9 @@ namespace Fuu.Forms
                 ShowStepText();
             }
 
-            if (!downloaded)
+            if (error != null)
             {
+                FuuUtils.ShowError("Unable to download the firmware: " + error.Message, "Error", MessageBoxIcon.Error);
                 return;
             }
 
