@@ -117,7 +117,7 @@ namespace Fuu.Tests
             using (FuuProcess fuu = new FuuProcess())
             {
                 string spi = Path.Combine(fuu.Folder, "spi.bin");
-                fuu.Bench("ble | D600 Socket | 00:11:22:33:44:55 | " + spi + " | 5");
+                fuu.Bench("ble | D600 Socket | 00:11:22:33:44:55 | " + spi + " | 10");
                 string firmware = Path.Combine(fuu.Folder, "combined.bin");
                 CombinedFile.Write(firmware, 60, 2);
                 CommandLineTests.SaveProject(fuu, "socket", "product=\"ble-socket\" method=\"d600_winble\" firmware=\"" + firmware + "\"");
