@@ -208,21 +208,6 @@ namespace Fuu.Forms
             AppendLog(text);
         }
 
-        private void OnInformation(string line)
-        {
-            AppendLog(line);
-        }
-
-        private void OnVerbose(string line)
-        {
-            AppendLog(line);
-        }
-
-        private void OnProgress(string percent)
-        {
-            SetProgress(percent);
-        }
-
         #endregion
 
         #region Flash
@@ -300,9 +285,9 @@ namespace Fuu.Forms
             }
 
             flasher = lib;
-            cbInformation = new FuuLib.CBInformation(OnInformation);
-            cbVerbose = new FuuLib.CBVerbose(OnVerbose);
-            cbProgress = new FuuLib.CBProgress(OnProgress);
+            cbInformation = new FuuLib.CBInformation(AppendLog);
+            cbVerbose = new FuuLib.CBVerbose(AppendLog);
+            cbProgress = new FuuLib.CBProgress(SetProgress);
             lib.SetCallbacks(cbInformation, cbVerbose, cbProgress);
 
             SetStatus("Flashing " + name + "...");

@@ -179,13 +179,21 @@ namespace Fuu.Forms
             return !name.Trim().Equals("") && (name.IndexOfAny(Path.GetInvalidFileNameChars()) < 0);
         }
 
+        /// <summary>
+        /// Page 1 is complete: a product, a method and a valid name.
+        /// </summary>
+        private bool CanGoNext()
+        {
+            return (page == PAGE_PRODUCT) && (product != null) && (product.activeProductFlasher != null) && IsNameValid(txtName.Text);
+        }
+
         private void UpdateNextButton()
         {
             if (page != PAGE_PRODUCT)
             {
                 return;
             }
-            btnNext.Enabled = (product != null) && (product.activeProductFlasher != null) && IsNameValid(txtName.Text);
+            btnNext.Enabled = CanGoNext();
         }
 
         #endregion
@@ -194,7 +202,7 @@ namespace Fuu.Forms
 
         private void btnNext_Click(object sender, EventArgs e)
         {
-            if ((page != PAGE_PRODUCT) || (product == null) || (product.activeProductFlasher == null) || !IsNameValid(txtName.Text))
+            if (!CanGoNext())
             {
                 return;
             }

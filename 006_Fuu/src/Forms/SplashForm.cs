@@ -13,10 +13,7 @@ namespace Fuu.Forms
         {
             InitializeComponent();
             lblName.Text = AppInfo.Name;
-            // The build metadata after a '+' (the source revision) is left out.
-            string version = Application.ProductVersion;
-            int plus = version.IndexOf('+');
-            lblVersion.Text = "Version " + ((plus > 0) ? version.Substring(0, plus) : version);
+            lblVersion.Text = "Version " + Application.ProductVersion;
         }
     }
 }
