@@ -117,7 +117,7 @@ namespace VeldaNix.Stubs.Devices
 
             if (command.Length != length || command.Length < 6)
             {
-                Logger.Debug("D600 {0}: bad command {1}", address, BitConverter.ToString(command));
+                Logger.Debug("D600 {0}: bad command {1}", address, BinConvert.ToHex(command));
                 return false;
             }
 

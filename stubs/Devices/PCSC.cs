@@ -1,6 +1,7 @@
 // Stand-in for the maker's VeldaNix.PCSC library: the pcsc lines of the bench are the readers.
 using System;
 using System.Linq;
+using VeldaNix.LibCs;
 using VeldaNix.Stubs.Devices;
 
 namespace VeldaNix.PCSC
@@ -59,7 +60,7 @@ namespace VeldaNix.PCSC
                 return null;
             }
 
-            string hex = BitConverter.ToString(command.Bytes).Replace("-", "");
+            string hex = BinConvert.ToHex(command.Bytes);
             if (hex == "582080")
             {
                 return new CardBuffer("0002");

@@ -7,7 +7,7 @@ namespace VeldaNix.LibCs
 {
     public static class AppConfig
     {
-        public static string Folder
+        internal static string Folder
         {
             get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), AppInfo.Name); }
         }
@@ -40,40 +40,40 @@ namespace VeldaNix.LibCs
         /// </summary>
         public static string ReadSettingString(string name, string def)
         {
-            if (!File.Exists(SettingsFile))
-                return def;
-            foreach (string line in File.ReadAllLines(SettingsFile))
-            {
-                int eq = line.IndexOf('=');
-                if (eq > 0 && line.Substring(0, eq).Trim() == name)
-                    return line.Substring(eq + 1);
-            }
-            return def;
+            List<string> lines = ReadLines();
+            int i = Find(lines, name);
+            return (i >= 0) ? lines[i].Substring(lines[i].IndexOf('=') + 1) : def;
         }
 
         public static void WriteSettingString(string name, string v)
         {
-            List<string> lines = new List<string>();
-            if (File.Exists(SettingsFile))
-                lines.AddRange(File.ReadAllLines(SettingsFile));
-
+            List<string> lines = ReadLines();
             string entry = name + "=" + (v ?? "");
-            bool found = false;
-            for (int i = 0; i < lines.Count; i++)
-            {
-                int eq = lines[i].IndexOf('=');
-                if (eq > 0 && lines[i].Substring(0, eq).Trim() == name)
-                {
-                    lines[i] = entry;
-                    found = true;
-                    break;
-                }
-            }
-            if (!found)
+            int i = Find(lines, name);
+            if (i >= 0)
+                lines[i] = entry;
+            else
                 lines.Add(entry);
 
             Directory.CreateDirectory(Folder);
             File.WriteAllLines(SettingsFile, lines);
+        }
+
+        private static List<string> ReadLines()
+        {
+            return File.Exists(SettingsFile) ? new List<string>(File.ReadAllLines(SettingsFile)) : new List<string>();
+        }
+
+        /// <summary>
+        /// The index of the line that sets name, -1 when none does.
+        /// </summary>
+        private static int Find(List<string> lines, string name)
+        {
+            return lines.FindIndex(line =>
+            {
+                int eq = line.IndexOf('=');
+                return eq > 0 && line.Substring(0, eq).Trim() == name;
+            });
         }
     }
 }
