@@ -61,15 +61,10 @@ namespace Fuu.Tests
                 File.WriteAllBytes(firmware, image);
                 string received = Path.Combine(fuu.Folder, "received.gbl");
 
-                ProcessStartInfo psi = new ProcessStartInfo("python3", "\"" + Path.Combine(FuuProcess.Root, "stubs", "servers", "bgm_telnet.py") + "\" secret \"" + received + "\"");
-                psi.UseShellExecute = false;
-                psi.RedirectStandardOutput = true;
-                using (Process server = Process.Start(psi))
+                using (Process server = FuuProcess.Server("bgm_telnet.py", "secret \"" + received + "\"", "listening"))
                 {
                     try
                     {
-                        Assert.Contains("listening", server.StandardOutput.ReadLine());
-
                         int exitCode;
                         string output = fuu.Run(out exitCode, "Failed to Flash the product.", "-p", "net-module", "-m", "bgmgbl_telnet", "-d", "127.0.0.1", "-f", firmware);
                         Assert.Contains("Error: Can't cauthenticate", output);
@@ -89,14 +84,6 @@ namespace Fuu.Tests
             }
         }
 
-        /// <summary>
-        /// Answers the dialog of that title, once it shows, with a key (Return: OK, Escape: Cancel).
-        /// </summary>
-        public static Process Answer(string title, string key)
-        {
-            return Process.Start("xdotool", "search --sync --name \"" + title + "\" windowfocus key " + key);
-        }
-
         [Fact]
         public void D600IsFlashedOverBle()
         {
@@ -107,7 +94,7 @@ namespace Fuu.Tests
                 string firmware = Path.Combine(fuu.Folder, "combined.bin");
                 CombinedFile.Write(firmware, 3, 2);
 
-                Answer("Select a Bluetooth device", "Return");
+                FuuProcess.Answer("Select a Bluetooth device", "Return");
                 string output = fuu.Run("-p", "ble-socket", "-f", firmware);
                 Assert.Contains("Flashing the BGM part of the D600...", output);
                 Assert.Contains("Flashing the RL78 part of the D600...", output);
@@ -119,10 +106,10 @@ namespace Fuu.Tests
                     Assert.Equal((byte)(0x6B + i), flash[0x40000 + i]);
                 }
 
-                Answer("Select a Bluetooth device", "Return");
+                FuuProcess.Answer("Select a Bluetooth device", "Return");
                 Assert.Contains("(nothing to do, nothing done!)", fuu.Run("-p", "ble-socket", "-f", firmware));
 
-                Answer("Select a Bluetooth device", "Escape");
+                FuuProcess.Answer("Select a Bluetooth device", "Escape");
                 int exitCode;
                 output = fuu.Run(out exitCode, "Unable to Flash a product.", "-p", "ble-socket", "-f", firmware);
                 Assert.Contains("Unable to Flash a product.", output);

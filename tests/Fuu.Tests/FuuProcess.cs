@@ -93,6 +93,28 @@ namespace Fuu.Tests
                 return output.ToString();
         }
 
+        /// <summary>
+        /// Answers the dialog of that title, once it shows, with keys (Return: OK, Escape: Cancel);
+        /// the run goes on meanwhile.
+        /// </summary>
+        public static Process Answer(string title, string keys)
+        {
+            return Process.Start("xdotool", "search --sync --name \"" + title + "\" windowfocus key " + keys);
+        }
+
+        /// <summary>
+        /// Starts a stand-in server of stubs/servers; its first line says that it listens.
+        /// </summary>
+        public static Process Server(string script, string args, string ready)
+        {
+            ProcessStartInfo psi = new ProcessStartInfo("python3", "\"" + Path.Combine(Root, "stubs", "servers", script) + "\" " + args);
+            psi.UseShellExecute = false;
+            psi.RedirectStandardOutput = true;
+            Process server = Process.Start(psi);
+            Xunit.Assert.Contains(ready, server.StandardOutput.ReadLine());
+            return server;
+        }
+
         public string Run(params string[] args)
         {
             int exitCode;

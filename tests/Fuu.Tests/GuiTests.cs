@@ -91,11 +91,6 @@ namespace Fuu.Tests
             }
         }
 
-        private static void Answer(string title, string keys)
-        {
-            Xdo("search --sync --name \"" + title + "\" windowfocus key " + keys);
-        }
-
         [Fact]
         public void ChosenProjectIsFlashed()
         {
@@ -124,11 +119,11 @@ namespace Fuu.Tests
                 using (Window window = new Window(fuu))
                 {
                     window.Flash();
-                    Answer("Select a Bluetooth device", "Return");
+                    FuuProcess.Answer("Select a Bluetooth device", "Return");
                     window.WaitFor("The product has been successfully flashed.");
 
                     window.Flash();
-                    Answer("Select a Bluetooth device", "Return");
+                    FuuProcess.Answer("Select a Bluetooth device", "Return");
                     window.WaitFor("Nothing to do: the product is already up to date.");
                 }
 
@@ -136,7 +131,7 @@ namespace Fuu.Tests
                 using (Window window = new Window(fuu))
                 {
                     window.Flash();
-                    Answer("Select a Bluetooth device", "Return");
+                    FuuProcess.Answer("Select a Bluetooth device", "Return");
                     window.WaitFor("Flashing the RL78 part of the D600...");
                     window.Cancel();
                     window.WaitFor("Failed to flash the product.");
@@ -161,11 +156,10 @@ namespace Fuu.Tests
                 Directory.CreateDirectory(Path.Combine(fuu.Folder, "Fuu"));
                 fuu.File(Path.Combine("Fuu", "settings.ini"), "FirmwaresUrl=http://127.0.0.1:" + port + "/list?p=\n");
 
-                using (Process server = Process.Start("python3", "\"" + Path.Combine(FuuProcess.Root, "stubs", "servers", "firmware_server.py") + "\" \"" + served + "\" --port " + port))
+                using (Process server = FuuProcess.Server("firmware_server.py", "\"" + served + "\" --port " + port, "Serving"))
                 {
                     try
                     {
-                        Thread.Sleep(1000);
                         using (Window window = new Window(fuu))
                         {
                             window.NewProject("mine");
@@ -202,12 +196,12 @@ namespace Fuu.Tests
                 using (Window window = new Window(fuu, "-vtrace"))
                 {
                     window.Flash();
-                    Answer("Select a product", "Escape");
+                    FuuProcess.Answer("Select a product", "Escape");
                     window.WaitFor("Unable to flash the product.");
                     Assert.Contains("No device selected", window.Output);
 
                     window.Flash();
-                    Answer("Select a product", "Down Return");
+                    FuuProcess.Answer("Select a product", "Down Return");
                     window.WaitFor("The product has been successfully flashed.");
                     Assert.Matches(@"Serial number is 5E6F7081\s+Trying to put this reader in DFU mode", window.Output);
                 }
