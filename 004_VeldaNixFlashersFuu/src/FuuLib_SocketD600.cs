@@ -700,11 +700,11 @@ namespace VeldaNix.Flashers.Fuu
 
                 currentCommand++;
 
-                // the progress bar gets updated every 13 commands
-                if (currentCommand == 13)
+                // the progress bar gets updated every 13 commands, and after the last one
+                if (currentCommand == 13 || percent + 1 == commandCount)
                 {
                     // update the progress bar
-                    int progressBarValue = (int)Math.Round(((((float)percent / (float)commandCount) * 100)), 0);
+                    int progressBarValue = (int)Math.Round(((((float)(percent + 1) / (float)commandCount) * 100)), 0);
                     progressBarCallback(progressBarValue);
                     currentCommand = 0;
                 }

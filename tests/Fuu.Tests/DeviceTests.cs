@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using VeldaNix.Flashers.Fuu;
 using Xunit;
 
 namespace Fuu.Tests
@@ -70,6 +71,14 @@ namespace Fuu.Tests
                         Assert.Contains("Error: Can't cauthenticate", output);
                         Assert.False(File.Exists(received));
 
+                        FuuLib missing = new FuuLib_BGMGBL_Telnet("127.0.0.1", "secret", Path.Combine(fuu.Folder, "missing.gbl"));
+                        missing.SetCallbacks(line => { }, line => { }, percent => { });
+                        Assert.False(missing.Flash());
+                        Assert.False(File.Exists(received));
+
+                        output = fuu.Run(out exitCode, "Failed to Flash the product.", "-p", "net-module", "-m", "bgmgbl_telnet", "-d", "nosuch.invalid", "-f", firmware);
+                        Assert.Contains("Error: Can't open the communication port", output);
+
                         CommandLineTests.SaveProject(fuu, "module", "product=\"net-module\" method=\"bgmgbl_telnet\" device=\"127.0.0.1\" options=\"secret\" firmware=\"" + firmware + "\"");
                         output = fuu.Run("-o", "module");
                         Assert.Contains("Resetting the device...", output);
@@ -109,8 +118,12 @@ namespace Fuu.Tests
                 FuuProcess.Answer("Select a Bluetooth device", "Return");
                 Assert.Contains("(nothing to do, nothing done!)", fuu.Run("-p", "ble-socket", "-f", firmware));
 
-                FuuProcess.Answer("Select a Bluetooth device", "Escape");
+                FuuProcess.Answer("Select a Bluetooth device", "Return");
                 int exitCode;
+                output = fuu.Run(out exitCode, "Failed to Flash the product.", "-p", "ble-socket", "-f", fuu.File("short.bin", "not a combined file"));
+                Assert.Contains("The file is invalid: Error, combined file's (header) is too short", output);
+
+                FuuProcess.Answer("Select a Bluetooth device", "Escape");
                 output = fuu.Run(out exitCode, "Unable to Flash a product.", "-p", "ble-socket", "-f", firmware);
                 Assert.Contains("Unable to Flash a product.", output);
                 Assert.DoesNotContain("Opening a connection", output);

@@ -156,32 +156,51 @@ namespace Fuu.Tests
                 Directory.CreateDirectory(Path.Combine(fuu.Folder, "Fuu"));
                 fuu.File(Path.Combine("Fuu", "settings.ini"), "FirmwaresUrl=http://127.0.0.1:" + port + "/list?p=\n");
 
-                using (Process server = FuuProcess.Server("firmware_server.py", "\"" + served + "\" --port " + port, "Serving"))
+                Process server = null;
+                try
                 {
-                    try
+                    using (Window window = new Window(fuu))
                     {
-                        using (Window window = new Window(fuu))
-                        {
-                            window.NewProject("mine");
-                            Thread.Sleep(2000);
-                            window.ClickAt("New project", 416, 328);
-                            window.WaitFor("The project mine has been created.");
-                        }
-                        Assert.Equal(":0000000000FF", File.ReadAllText(Path.Combine(fuu.Folder, "Fuu", "firmwares", "2.1.0.hex")));
-                        Assert.Contains("mine", fuu.Run("-l"));
-                        Assert.Contains("The product has been successfully flashed.", fuu.Run("-o", "mine"));
+                        window.NewProject("mine");
+                        // the server is not up yet: the first try fails, the next one gets the list
+                        window.WaitFor("Error while searching for a list of firmware's versions");
+                        server = FuuProcess.Server("firmware_server.py", "\"" + served + "\" --port " + port, "Serving");
+                        FuuProcess.Answer("Error", "Return");
+                        Thread.Sleep(3000);
+                        window.ClickAt("New project", 416, 328);
+                        window.WaitFor("The project mine has been created.");
+                    }
+                    Assert.Equal(":0000000000FF", File.ReadAllText(Path.Combine(fuu.Folder, "Fuu", "firmwares", "2.1.0.hex")));
+                    Assert.Contains("mine", fuu.Run("-l"));
+                    Assert.Contains("The product has been successfully flashed.", fuu.Run("-o", "mine"));
 
-                        Directory.Delete(Path.Combine(served, "reader-rl78"), true);
+                    Directory.Delete(Path.Combine(served, "reader-rl78"), true);
+                    using (Window window = new Window(fuu))
+                    {
+                        window.NewProject("other");
+                        window.WaitFor("Error, no firmwares were found!");
+                    }
+
+                    // an error page, then JSON that is no list of firmwares: only the request fails
+                    Directory.CreateDirectory(Path.Combine(served, "replies"));
+                    File.WriteAllText(Path.Combine(served, "replies", "error.html"), "<html><body>Internal error</body></html>");
+                    File.WriteAllText(Path.Combine(served, "replies", "numbers.json"), "[1, 2]");
+                    foreach (string reply in new[] { "error.html", "numbers.json" })
+                    {
+                        fuu.File(Path.Combine("Fuu", "settings.ini"), "FirmwaresUrl=http://127.0.0.1:" + port + "/files/replies/" + reply + "?q=\n");
                         using (Window window = new Window(fuu))
                         {
                             window.NewProject("other");
+                            window.WaitFor("Error while parsing JSON");
+                            FuuProcess.Answer("Error", "Return");
                             window.WaitFor("Error, no firmwares were found!");
                         }
                     }
-                    finally
-                    {
+                }
+                finally
+                {
+                    if (server != null)
                         server.Kill();
-                    }
                 }
             }
         }

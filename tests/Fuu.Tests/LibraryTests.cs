@@ -2,15 +2,19 @@ using System;
 using System.IO;
 using System.Text;
 using System.Threading;
+using System.Xml;
+using Fuu.Classes;
 using VeldaNix.Bluetooth;
 using VeldaNix.Bluetooth.BLE;
 using VeldaNix.Flashers.Fuu;
+using VeldaNix.Flashers.Fuu.SocketD600;
 using Xunit;
 
 namespace Fuu.Tests
 {
     /// <summary>
-    /// Library calls that the command line doesn't make: a resetting RL78 and a cancelled D600 flash.
+    /// Calls that the command line doesn't make: a resetting RL78, a cancelled D600 flash, whole D600
+    /// headers compared, a product made from parameters and a catalog's firmware checked.
     /// </summary>
     public class LibraryTests
     {
@@ -61,6 +65,35 @@ namespace Fuu.Tests
                 Assert.Contains("Flash cancelled by the user!", lines.ToString());
                 Environment.SetEnvironmentVariable("FUU_BENCH", null);
             }
+        }
+
+        [Fact]
+        public void WholeD600HeadersAreCompared()
+        {
+            byte[] other = new byte[66];
+            other[65] = 1;
+            FLASH_HEADER header = new FLASH_HEADER(new byte[66]);
+            Assert.True(header.IsEqualTo(new FLASH_HEADER(new byte[66]), FLASH_HEADER.HeaderPart.WHOLE));
+            Assert.False(header.IsEqualTo(new FLASH_HEADER(other), FLASH_HEADER.HeaderPart.WHOLE));
+        }
+
+        [Fact]
+        public void ProductFromParametersOffersItsFlasher()
+        {
+            FlasherConfig config = FlasherConfig.Create("reader-rl78", "rl78flash", null, Path.Combine(FuuProcess.Root, "bin", "products.xml"));
+            Product product = Product.CreateFromParameters("reader-rl78", "Card reader", config);
+            Assert.True(product.SelectFlasherConfig(0));
+            Assert.Same(config, product.activeProductFlasher);
+        }
+
+        [Theory]
+        [InlineData("group=\"nosuch\" id=\"x\" type=\"hex\"")]
+        [InlineData("group=\"springprox\" id=\"x\" type=\"nosuch\"")]
+        public void FirmwareOfUnknownGroupOrTypeIsRefused(string attributes)
+        {
+            XmlDocument product = new XmlDocument();
+            product.LoadXml("<product id=\"x\"><firmware " + attributes + "/></product>");
+            Assert.Throws<Exception>(() => Firmware.CreateFromNode(product.DocumentElement));
         }
     }
 }

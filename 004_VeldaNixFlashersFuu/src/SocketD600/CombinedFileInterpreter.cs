@@ -57,7 +57,15 @@ namespace VeldaNix.Flashers.Fuu.SocketD600
                 return false;
             }
 
-            flashHeader = new FLASH_HEADER(combinedFileContent);
+            try
+            {
+                flashHeader = new FLASH_HEADER(combinedFileContent);
+            }
+            catch (Exception e)
+            {
+                LastError = e.Message;
+                return false;
+            }
 
             HasRL78Firmware = flashHeader.HasRL78Firmware;
             HasBGMFirmware = flashHeader.HasBGMFirmware;

@@ -46,7 +46,7 @@ namespace VeldaNix.Flashers.Fuu.SocketD600
         /// <param name="data">The bytes containing all the fields of the header</param>
         public FLASH_HEADER(byte[] data)
         {
-            if (data.Length < (BGM_To-1))
+            if (data.Length < (BGM_To+1))
             {
                 throw new Exception("Error, combined file's (header) is too short");
             }
@@ -223,7 +223,7 @@ namespace VeldaNix.Flashers.Fuu.SocketD600
                     break;
                 case HeaderPart.WHOLE:
                     from = 0;
-                    to = HeaderLength;
+                    to = HeaderLength - 1;
                     break;
             }
         }

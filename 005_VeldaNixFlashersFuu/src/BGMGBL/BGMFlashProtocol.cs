@@ -50,10 +50,8 @@ namespace VeldaNix.Flashers.Fuu.BGMGBL
 
             LibCs.Logger.Debug("Sending password");
             telnet.SendLine(PinOrPassword + "\n");
-            // The first prompt is lower-case "password?" while the retry check below looks for
-            // "Password? ". Because Contains is case-sensitive, a re-prompt only ends the wait
-            // through "> " or the timeout.
-            string result = WaitResponse("password?", "> ", 3000);
+            // A denied password brings the "Password? " prompt back, an accepted one the shell's "> ".
+            string result = WaitResponse("Password? ", "> ", 3000);
             if (result == null)
             {
                 LibCs.Logger.Debug("No response after password");
@@ -105,25 +103,36 @@ namespace VeldaNix.Flashers.Fuu.BGMGBL
             LibCs.Logger.Debug("   [receiving]");
             string data = e.Data;
             LibCs.Logger.Debug(data);
-            telnet_data.Add(data);
+            lock (telnet_data)
+                telnet_data.Add(data);
         }
 
         /// <summary>
         /// Up to three attempts of 250 ms each, so an unreachable host fails in about 0.75 s before
-        /// any telnet connection is tried.
+        /// any telnet connection is tried. An address that can't be resolved fails at once.
         /// </summary>
         private bool Ping()
         {
             LibCs.Logger.Debug("Ping " + this.address);
-            System.Net.NetworkInformation.Ping ping = new System.Net.NetworkInformation.Ping();
             System.Net.NetworkInformation.PingReply reply = null;
-            for (int i = 0; i != 3; ++i)
+            using (System.Net.NetworkInformation.Ping ping = new System.Net.NetworkInformation.Ping())
             {
-                reply = ping.Send(address, 250);
-                if (reply.Status == System.Net.NetworkInformation.IPStatus.Success)
+                for (int i = 0; i != 3; ++i)
                 {
-                    LibCs.Logger.Debug("Ping OK!");
-                    return true;
+                    try
+                    {
+                        reply = ping.Send(address, 250);
+                    }
+                    catch (Exception e)
+                    {
+                        LibCs.Logger.Debug(e.Message);
+                        return false;
+                    }
+                    if (reply.Status == System.Net.NetworkInformation.IPStatus.Success)
+                    {
+                        LibCs.Logger.Debug("Ping OK!");
+                        return true;
+                    }
                 }
             }
             if (reply != null)
@@ -233,21 +242,24 @@ namespace VeldaNix.Flashers.Fuu.BGMGBL
 
             while (telnet.Connected)
             {
-                while (telnet_data.Count > 0)
+                lock (telnet_data)
                 {
-                    if (s == null)
-                        s = "";
-                    s += telnet_data[0];
-                    telnet_data.RemoveAt(0);
-                    if (prompt1 != null && s.Contains(prompt1))
+                    while (telnet_data.Count > 0)
                     {
-                        LibCs.Logger.Debug(">> " + s);
-                        return s;
-                    }
-                    if (prompt2 != null && s.Contains(prompt2))
-                    {
-                        LibCs.Logger.Debug(">> " + s);
-                        return s;
+                        if (s == null)
+                            s = "";
+                        s += telnet_data[0];
+                        telnet_data.RemoveAt(0);
+                        if (prompt1 != null && s.Contains(prompt1))
+                        {
+                            LibCs.Logger.Debug(">> " + s);
+                            return s;
+                        }
+                        if (prompt2 != null && s.Contains(prompt2))
+                        {
+                            LibCs.Logger.Debug(">> " + s);
+                            return s;
+                        }
                     }
                 }
 
@@ -275,16 +287,19 @@ namespace VeldaNix.Flashers.Fuu.BGMGBL
 
             while (telnet.Connected)
             {
-                while (telnet_data.Count > 0)
+                lock (telnet_data)
                 {
-                    if (s == null)
-                        s = "";
-                    s += telnet_data[0];
-                    telnet_data.RemoveAt(0);
-                    if (prompt != null && s.Contains(prompt))
+                    while (telnet_data.Count > 0)
                     {
-                        LibCs.Logger.Debug(">> " + s);
-                        return s;
+                        if (s == null)
+                            s = "";
+                        s += telnet_data[0];
+                        telnet_data.RemoveAt(0);
+                        if (prompt != null && s.Contains(prompt))
+                        {
+                            LibCs.Logger.Debug(">> " + s);
+                            return s;
+                        }
                     }
                 }
 
@@ -461,13 +476,12 @@ namespace VeldaNix.Flashers.Fuu.BGMGBL
             byte[] dfu_data = null;
             byte[] dfu_chunk = new byte[MAX_DFU_PACKET];
             int i, dfu_size = 0;
-            // Starts at 1 so the percentage never divides by zero when no file was read.
+            // Starts at 1 so the percentage never divides by zero when no file is given.
             int total_size = 1;
             int current_pos = 0;
             float percent;
 
-            // A missing or unreadable path leaves dfu_size at 0. The device is then opened and
-            // committed with no data chunks written.
+            // A missing or unreadable file ends here, before the device is opened.
             if (gblFilePath != string.Empty)
             {
                 try
@@ -478,6 +492,8 @@ namespace VeldaNix.Flashers.Fuu.BGMGBL
                         dfu_size = dfu_data.Length;
                         total_size = dfu_size;
                     }
+                    else
+                        throw new FileNotFoundException("No such file", gblFilePath);
                 }
                 catch (Exception e)
                 {

@@ -24,6 +24,7 @@ namespace VeldaNix.Flashers.Fuu.BGMGBL {
 
         // bool		FlashEx(char* Comm, char* filename);
         [DllImport(FuuLib_BGMGBL_Serial.DllName, EntryPoint = "FlashEx", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
+        [return: MarshalAs(UnmanagedType.I1)]
         static extern private bool FlashEx([MarshalAs(UnmanagedType.LPStr)] string comm, [MarshalAs(UnmanagedType.LPStr)] string filename);
 
         /*

@@ -55,6 +55,7 @@ namespace Fuu.Classes
                             catch (Exception)
                             {
                                 Logger.Error("Error, a firmware does not contains a valid group");
+                                throw new Exception("Error, the firmware's group attribute is not valid");
                             }
                         }
                         else
@@ -84,6 +85,7 @@ namespace Fuu.Classes
                             catch (Exception)
                             {
                                 Logger.Error("Error, a firmware does not contains a valid type");
+                                throw new Exception("Error, the firmware's type attribute is not valid");
                             }
                         }
                         else

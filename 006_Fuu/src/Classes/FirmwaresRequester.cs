@@ -96,7 +96,6 @@ namespace Fuu.Classes
                 {
                     try
                     {
-                        // The same request object is reused for every retry.
                         using (var streamReader = new StreamReader(request.GetResponse().GetResponseStream()))
                         {
                             response = streamReader.ReadToEnd();
@@ -110,6 +109,8 @@ namespace Fuu.Classes
                         FuuUtils.ShowError("Error while searching for a list of firmware's versions: " + ex.ToString(), "Error", MessageBoxIcon.Error);
                         nbTries--;
                         Thread.Sleep(1000);
+                        // A request object is used only once: the next try gets a new one.
+                        request = (HttpWebRequest)WebRequest.Create(requestUrl);
                     }
                 }
             }
@@ -124,8 +125,6 @@ namespace Fuu.Classes
             try
             {
                 JavaScriptSerializer serializer = new JavaScriptSerializer();
-                // Only an ArgumentException from here is caught below; any other exception escapes
-                // the background thread.
                 var firmwaresList = serializer.Deserialize<List<OnlineFirmware>>(response);
                 if (_data_received_callback != null)
                 {
@@ -134,11 +133,14 @@ namespace Fuu.Classes
                     _data_received_callback(firmwaresList);
                 }
             }
-            catch (ArgumentException ex)
+            catch (Exception ex)
             {
                 FuuUtils.ShowError("Error while parsing JSON: " + ex.ToString(), "Error", MessageBoxIcon.Error);
-                // A JSON parse error ends the whole application, not just this request.
-                Application.Exit();
+                // Only this request fails: the caller gets no list.
+                if (_data_received_callback != null)
+                {
+                    _data_received_callback(null);
+                }
             }
         }
     }

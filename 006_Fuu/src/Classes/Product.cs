@@ -50,8 +50,7 @@ namespace Fuu.Classes
 		}
 
 		/// <summary>
-		/// The flasher config argument is not stored, so the product has no firmware, flashers or
-		/// selecter.
+		/// The flasher config is the product's only one; the product has no firmware or selecter.
 		/// </summary>
 		public static Product CreateFromParameters(string id, string title, FlasherConfig productFlasher)
 		{
@@ -59,6 +58,7 @@ namespace Fuu.Classes
 			{
 				title = title,
 				id = id,
+				supportedFlasherConfigs = new List<FlasherConfig>() { productFlasher },
 			};
 			return product;
 		}
