@@ -86,11 +86,22 @@ namespace Fuu.Tests
                 else
                 {
                     Thread.Sleep(200);
-                    p.Kill();
                 }
+                Stop(p);
             }
             lock (output)
                 return output.ToString();
+        }
+
+        /// <summary>
+        /// Ends a run that is still going, then gives the X server the moment it takes to reset
+        /// once its last client is gone: a window opened meanwhile fails.
+        /// </summary>
+        public static void Stop(Process p)
+        {
+            try { p.Kill(); } catch (InvalidOperationException) { }
+            p.WaitForExit();
+            Thread.Sleep(500);
         }
 
         /// <summary>

@@ -75,7 +75,7 @@ namespace Fuu.Tests
 
             public void Dispose()
             {
-                process.Kill();
+                FuuProcess.Stop(process);
                 process.Dispose();
             }
         }
