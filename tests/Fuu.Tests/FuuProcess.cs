@@ -79,14 +79,9 @@ namespace Fuu.Tests
                 }
                 exitCode = -1;
                 if (p.HasExited)
-                {
-                    p.WaitForExit();
                     exitCode = p.ExitCode;
-                }
                 else
-                {
                     Thread.Sleep(200);
-                }
                 Stop(p);
             }
             lock (output)
