@@ -19,7 +19,7 @@ namespace VeldaNix.Flashers.Fuu
         /// delegate handed to native code as a function pointer may otherwise be collected while
         /// native code still calls it.
         /// </summary>
-        protected readonly flashcore_delegate cache;
+        protected readonly flashcore_delegate flashDelegate;
 
         protected CBInformation cbInformation;
         protected bool deviceIsResetting;
@@ -30,7 +30,7 @@ namespace VeldaNix.Flashers.Fuu
 
         public FuuLib()
         {
-            cache = Flash;
+            flashDelegate = Flash;
         }
 
         public void DeviceIsResetting()

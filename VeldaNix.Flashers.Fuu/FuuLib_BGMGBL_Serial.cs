@@ -68,19 +68,9 @@ namespace VeldaNix.Flashers.Fuu
         ///<returns>true on success</returns>
         public override bool Flash()
         {
-            string flashcomm;
-            bool result = true;
-
             // The device string goes to the library unchanged, so it must already be in the form
             // FlashEx expects for the port.
-            flashcomm = m_str_device;
-
-            result = FlashEx(
-                flashcomm
-                , this.m_str_source_path
-                ) ;
-
-            return result;
+            return FlashEx(m_str_device, this.m_str_source_path);
         }
 
         /// <summary>set call back funcitons for Verbose, information and progress</summary>

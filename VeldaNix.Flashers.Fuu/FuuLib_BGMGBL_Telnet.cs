@@ -27,13 +27,7 @@ namespace VeldaNix.Flashers.Fuu
         ///<returns>true on success</returns>
         public override bool Flash()
         {
-            bool result = true;
-
-            // The result of the remote flash is returned as is; the initial true value is always
-            // overwritten.
-            result = telnetFlash.flashcore (m_str_gbl_path);
-
-            return result;
+            return telnetFlash.flashcore (m_str_gbl_path);
         }
 
         /// <summary>set call back funcitons for Verbose, information and progress</summary>

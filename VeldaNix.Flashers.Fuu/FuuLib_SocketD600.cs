@@ -160,9 +160,9 @@ namespace VeldaNix.Flashers.Fuu
 
             Logger.Trace("Verifying if BGM Recue header is empty");
 
-            bool rc;
+            bool bgmRescueIsEmpty;
             // we check here if the D600 BGM rescue is empty
-            if (!IsD600BgmRescueEmpty(out rc))
+            if (!IsD600BgmRescueEmpty(out bgmRescueIsEmpty))
             {
                 cbInformation.Invoke("An error has occured (" + LastError + " in IsD600BgmRescueEmpty), please try again.");
                 goto ErrorExit;
@@ -203,7 +203,7 @@ namespace VeldaNix.Flashers.Fuu
                 cbVerbose.Invoke("- The file contains a BGM firmware.");
 
                 // skip the BGM part if the D600 doesn't have the BGM Rescue part, or if its BGM firmware is already up to date
-                if (rc)
+                if (bgmRescueIsEmpty)
                 {
                     cbVerbose.Invoke("- The D600 doesn't have a BGM Rescue firmware, skipping the update.");
                 }
@@ -254,8 +254,7 @@ namespace VeldaNix.Flashers.Fuu
 
                 cbInformation.Invoke("Flashing the RL78 part of the D600...");
 
-                ProgressBarCallback cbrl78 = new ProgressBarCallback(UpdateProgressBar);
-                if (!Update(combinedFileInterpreter, FirmwareState.Pending, FirmwareChip.RL78, cbrl78))
+                if (!Update(combinedFileInterpreter, FirmwareState.Pending, FirmwareChip.RL78, UpdateProgressBar))
                 {
                     if (Cancelled)
                     {
@@ -328,8 +327,7 @@ namespace VeldaNix.Flashers.Fuu
 
         private void CreateCombinedFileInterpreter(String filename)
         {
-            CommandsInterpreter c = new CommandsInterpreter();
-            combinedFileInterpreter = new CombinedFileInterpreter(filename, c); 
+            combinedFileInterpreter = new CombinedFileInterpreter(filename, new CommandsInterpreter());
         }
 
         private void BleDisconnectCallback(Device device)
@@ -376,7 +374,7 @@ namespace VeldaNix.Flashers.Fuu
 
         private bool GetD600Mtu()
         {
-            if (!(Connected))
+            if (!Connected)
             {
                 Logger.Debug("Read: Not connected");
                 return false;
@@ -419,7 +417,7 @@ namespace VeldaNix.Flashers.Fuu
         /// <returns></returns>
         private byte[] ReadPage(UInt32 address, UInt32 bytesToRead = 64)
         {
-            if (!(Connected))
+            if (!Connected)
             {
                 Logger.Debug("Read: Not connected");
                 return null;
@@ -473,10 +471,10 @@ namespace VeldaNix.Flashers.Fuu
             return ReadPage(headerAddress, 66);
         }
 
-        private bool IsD600BgmRescueEmpty(out bool rc)
+        private bool IsD600BgmRescueEmpty(out bool bgmRescueIsEmpty)
         {
             // if true then the BGM part is empty
-            rc = true;
+            bgmRescueIsEmpty = true;
 
             byte[] headerContent = GetD600Headers(FirmwareState.Rescue);
             if (headerContent == null)
@@ -485,7 +483,7 @@ namespace VeldaNix.Flashers.Fuu
             }
 
             FLASH_HEADER d600BgmRescueHeader = new FLASH_HEADER(headerContent);
-            rc = d600BgmRescueHeader.IsEmptyPart(FLASH_HEADER.HeaderPart.BGM);
+            bgmRescueIsEmpty = d600BgmRescueHeader.IsEmptyPart(FLASH_HEADER.HeaderPart.BGM);
 
             return true;
         }
@@ -507,7 +505,7 @@ namespace VeldaNix.Flashers.Fuu
 
             while (bytesToSend > 0)
             {
-                if (!(Connected))
+                if (!Connected)
                 {
                     Logger.Debug("Write: not connected");
                     return false;
@@ -599,7 +597,7 @@ namespace VeldaNix.Flashers.Fuu
         {
             LastError = "";
 
-            List<Command> commands = new List<Command>();
+            List<Command> commands;
 
             if (firmwareChip.Equals(FirmwareChip.RL78))
             {
@@ -621,7 +619,7 @@ namespace VeldaNix.Flashers.Fuu
             switch (firmwareState)
             {
                 case FirmwareState.Rescue:
-                    headerAddress = 0x00000000;
+                    headerAddress = FIRMWARE_HEADER_BASE_ADDRESS_RESCUE;
                     break;
                 case FirmwareState.Pending:
                     headerAddress = FIRMWARE_HEADER_BASE_ADDRESS_PENDING;
@@ -688,8 +686,8 @@ namespace VeldaNix.Flashers.Fuu
 
             // now send the new firmware
             int commandCount = commands.Count;
-            int currentCommand = 0;
-            int percent = 0;
+            int commandsSinceProgress = 0;
+            int commandIndex = 0;
             foreach (Command c in commands)
             {
                 if (!SendCommand(c.Payload))
@@ -698,17 +696,17 @@ namespace VeldaNix.Flashers.Fuu
                     return false;
                 }
 
-                currentCommand++;
+                commandsSinceProgress++;
 
                 // the progress bar gets updated every 13 commands, and after the last one
-                if (currentCommand == 13 || percent + 1 == commandCount)
+                if (commandsSinceProgress == 13 || commandIndex + 1 == commandCount)
                 {
                     // update the progress bar
-                    int progressBarValue = (int)Math.Round(((((float)(percent + 1) / (float)commandCount) * 100)), 0);
+                    int progressBarValue = (int)Math.Round((float)(commandIndex + 1) / commandCount * 100, 0);
                     progressBarCallback(progressBarValue);
-                    currentCommand = 0;
+                    commandsSinceProgress = 0;
                 }
-                percent++;
+                commandIndex++;
 
                 if (Cancelled)
                 {

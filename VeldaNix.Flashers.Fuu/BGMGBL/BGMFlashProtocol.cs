@@ -1,8 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Collections.Generic;
-using VeldaNix;
 
 namespace VeldaNix.Flashers.Fuu.BGMGBL
 {
@@ -414,18 +412,16 @@ namespace VeldaNix.Flashers.Fuu.BGMGBL
         private bool sendChunk(byte[] dfu_data, int dfu_size)
         {
             int     i;
-            string  temp;
             string  sendcmd;
 
             sendcmd = string.Format("{0}:", FLASH_BGM);
 
             for (i = 0; i < dfu_size; i++)
             {
-                temp = dfu_data[i].ToString("X2");
-                sendcmd += temp;
+                sendcmd += dfu_data[i].ToString("X2");
             }
 
-            sendcmd += string.Format("\r\n");
+            sendcmd += "\r\n";
 
             if (telnetComm.SendCommandWaitResponse(sendcmd, "OK", 1000) == null)
             {
@@ -454,11 +450,7 @@ namespace VeldaNix.Flashers.Fuu.BGMGBL
         {
             const string sendcmd = "reset\r\n";
 
-            if(!telnetComm.SendCommand(sendcmd))
-                return false;
-
-            return true;
-
+            return telnetComm.SendCommand(sendcmd);
         }
 
         /// <summary>
@@ -523,7 +515,7 @@ namespace VeldaNix.Flashers.Fuu.BGMGBL
             if (!setAddress(0x00000000))
                 return closeComm();
 
-            verbose(string.Format("Writing BGM firmware..."));
+            verbose("Writing BGM firmware...");
 
             // Example: a 100-byte file is sent as 48 + 48 + 4 bytes, with progress reported as 0,
             // 48 and 96 percent. The value 100 is never reported from this loop.

@@ -14,13 +14,7 @@ namespace VeldaNix.Flashers.Fuu.SocketD600
         /// <returns></returns>
         public static ushort update_crc_kermit(ushort crc, byte c)
         {
-            ushort tmp;
-            ushort cl = (ushort)(0xFF & c);
-
-            tmp = (ushort)(crc ^ cl);
-            crc = (ushort)((crc >> 8) ^ crc_tabkermit[tmp & 0xff]);
-
-            return crc;
+            return (ushort)((crc >> 8) ^ crc_tabkermit[(crc ^ c) & 0xff]);
         }
 
         /// <summary>

@@ -122,13 +122,11 @@ namespace VeldaNix.Flashers.Fuu.SocketD600
         private const byte FLASH_SPI_CHECK = 5;
         private const byte FLASH_SPI_EMPTY_PAGE = 6;
 
-        private static int counter;
-
         public string LastError { get; set; }
 
         private bool IsEmptyWriteCommand(byte[] command)
         {
-            for (counter = 4; counter < 260; counter++)
+            for (int counter = 4; counter < 260; counter++)
             {
                 if (command[counter] != 0xFF)
                 {

@@ -71,7 +71,7 @@ namespace VeldaNix.Flashers.Fuu.SocketD600
 
                 // create new array containing the whole field
                 byte[] wholeField = new byte[header.Value];
-                Array.Copy(data, countData, wholeField, 0, (int)header.Value);
+                Array.Copy(data, countData, wholeField, 0, header.Value);
                 headerContent.Add(header.Key, wholeField);
 
                 countData += header.Value;
@@ -83,14 +83,14 @@ namespace VeldaNix.Flashers.Fuu.SocketD600
             {
                checksum += data[i];
             }
-            HasRL78Firmware = (checksum > 0) ? true : false;
+            HasRL78Firmware = checksum > 0;
 
             checksum = 0;
             for (int i = BGM_From; i <= BGM_To; i++)
             {
                 checksum += data[i];
             }
-            HasBGMFirmware = (checksum > 0) ? true : false;
+            HasBGMFirmware = checksum > 0;
 
             if (HasRL78Firmware)
             {
@@ -165,8 +165,7 @@ namespace VeldaNix.Flashers.Fuu.SocketD600
         // big endian
         private UInt32 BytesToUInt32(byte[] data)
         {
-            UInt32 toReturn = (UInt32)((((data[0] << 8) | data[1]) << 8 | data[2]) << 8 | data[3]);
-            return toReturn;
+            return (UInt32)((((data[0] << 8) | data[1]) << 8 | data[2]) << 8 | data[3]);
         }
 
         /// <summary>
