@@ -221,13 +221,13 @@ namespace Fuu
 
                 // With no form, Verbose output goes to Logger.Info and most message boxes are
                 // skipped.
-                ProjectFlasher macro = new ProjectFlasher(null);
+                ProjectFlasher projectFlasher = new ProjectFlasher(null);
 
                 Logger.Trace("Loading flasher library");
 
                 // A null result covers every failure before flashing: device preparation, a
                 // cancelled BLE selection, or an unsupported method.
-                FuuLib lib = macro.CreateFlasher(project, flasherMode);
+                FuuLib lib = projectFlasher.CreateFlasher(project, flasherMode);
                 if (lib == null)
                 {
                     Logger.Trace("Failed");
@@ -496,8 +496,8 @@ namespace Fuu
             string fmt = "\t{0,-44} {1}";
 
             Console.WriteLine("Version of .NET managed libraries:");
-            foreach (AppInfo.AssemblyInfo ass in AppInfo.GetAssembliesInfo(true))
-                Console.WriteLine(fmt, ass.BaseName, ass.Version);
+            foreach (AppInfo.AssemblyInfo assembly in AppInfo.GetAssembliesInfo(true))
+                Console.WriteLine(fmt, assembly.BaseName, assembly.Version);
             Console.WriteLine();
 
             Console.WriteLine("Version of native (win32) libraries:");

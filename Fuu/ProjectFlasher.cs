@@ -60,7 +60,7 @@ namespace Fuu
 
             if ((readers != null) && (readers.Length > 0))
             {
-                int last_raw__num = -1;
+                int last_raw_num = -1;
 
                 for (int i = 0; i < readers.Length; i++)
                 {
@@ -68,9 +68,9 @@ namespace Fuu
                     {
                         int raw_num;
                         int.TryParse(Regex.Match(readers[i], "\\d+").Value, out raw_num);
-                        if (last_raw__num != raw_num)
+                        if (last_raw_num != raw_num)
                         {
-                            last_raw__num = raw_num;
+                            last_raw_num = raw_num;
                             found++;
                         }
                     }
@@ -278,14 +278,14 @@ namespace Fuu
 
                 DeviceInfo selectedDevice = null;
 
-                int j = 0;
+                int countH = 0;
                 if (devicesH != null)
                 {
-                    j = devicesH.Count;
+                    countH = devicesH.Count;
                 }
 
-                Verbose("H663/H512 device(s) found: " + j);
-                if (j == 0)
+                Verbose("H663/H512 device(s) found: " + countH);
+                if (countH == 0)
                 {
                     Verbose("No compatible product found.");
                     // Only the interactive modes show a message box here.
@@ -296,7 +296,7 @@ namespace Fuu
                     }
                     return false;
                 }
-                else if (j == 1)
+                else if (countH == 1)
                 {
                     // In InteractiveAlwaysPrompt, a single device still goes through the selection
                     // dialog.
@@ -308,7 +308,7 @@ namespace Fuu
                         selectedDevice = devicesH[0];
                     }
                 }
-                else if (j > 1)
+                else if (countH > 1)
                 {
                     // In the interactive modes, several devices fall through to the selection
                     // dialog.
@@ -473,10 +473,8 @@ namespace Fuu
                         Verbose("Invoking the DFU library...");
 
                         // Hack for K512 manufacturing
-                        string options;
                         // The same fixed option string is passed for every atmel_dfu project.
-                        options = "--suppress-bootloader-mem";
-                        flasher = new FuuLib_AtmelDFU(project.Config.CpuAsString(), "flash", project.Firmware, options, null, null);
+                        flasher = new FuuLib_AtmelDFU(project.Config.CpuAsString(), "flash", project.Firmware, "--suppress-bootloader-mem", null, null);
                     }
                     break;
 

@@ -93,7 +93,6 @@ namespace Fuu.Classes
                             throw new Exception("Error, the firmware's type attribute is not set");
                         }
 
-                        firmwareNode = null;
                         break;
                     }
                 }

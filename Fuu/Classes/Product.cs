@@ -54,13 +54,12 @@ namespace Fuu.Classes
 		/// </summary>
 		public static Product CreateFromParameters(string id, string title, FlasherConfig productFlasher)
 		{
-			Product product = new Product()
+			return new Product()
 			{
 				title = title,
 				id = id,
 				supportedFlasherConfigs = new List<FlasherConfig>() { productFlasher },
 			};
-			return product;
 		}
 
 		/// <summary>

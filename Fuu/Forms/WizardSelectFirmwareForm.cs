@@ -29,15 +29,15 @@ namespace Fuu.Forms
         public int method = 0;
         private int initialMethod = 0;
         ProjectWizardForm.EnableNexButtonCallback enableNextCallback;
-        ProjectWizardForm.DisableNexButtonCallback disableNexCallback;
+        ProjectWizardForm.DisableNexButtonCallback disableNextCallback;
 
         string programFolder = "";
         string userFolder = "";
 
-        public void SetNextButtonCallbacks(ProjectWizardForm.EnableNexButtonCallback enableNextButtonCallback, ProjectWizardForm.DisableNexButtonCallback disableNexButtonCallback)
+        public void SetNextButtonCallbacks(ProjectWizardForm.EnableNexButtonCallback enableNextButtonCallback, ProjectWizardForm.DisableNexButtonCallback disableNextButtonCallback)
         {
             this.enableNextCallback = enableNextButtonCallback;
-            this.disableNexCallback = disableNexButtonCallback;
+            this.disableNextCallback = disableNextButtonCallback;
         }
 
         public WizardSelectFirmwareForm()
@@ -104,8 +104,7 @@ namespace Fuu.Forms
                 method = initialMethod;
                 return;
             }
-            // Stays true while no folder has been picked; false means one was chosen.
-            bool found = true;
+            bool noFolderPicked = true;
             // The program folder is only considered when running from one of these installation
             // folders.
             if (AppUtils.isRunningFromInstallationFolder("SU13168") || AppUtils.isRunningFromInstallationFolder("_output"))
@@ -116,19 +115,19 @@ namespace Fuu.Forms
                     {
                         this.outputPath = programFolder;
                         this.method = METHOD_PROGRAMFOLDER;
-                        found = false;
+                        noFolderPicked = false;
                         enableNextCallback();
                     }
                 }
                 else if (FuuUtils.CanWriteInDirectory(programFolder))
                 {
                     this.method = METHOD_PROGRAMFOLDER;
-                    found = false;
+                    noFolderPicked = false;
                     this.outputPath = programFolder;
                     enableNextCallback();
                 }
             }
-            if (found)
+            if (noFolderPicked)
             {
                 if (!Directory.Exists(userFolder))
                 {
@@ -136,23 +135,23 @@ namespace Fuu.Forms
                     {
                         this.outputPath = userFolder;
                         this.method = METHOD_USERFOLDER;
-                        found = false;
+                        noFolderPicked = false;
                         enableNextCallback();
                     }
                 }
                 else if (FuuUtils.CanWriteInDirectory(userFolder))
                 {
                     this.method = METHOD_USERFOLDER;
-                    found = false;
+                    noFolderPicked = false;
                     this.outputPath = userFolder;
                     enableNextCallback();
                 }
             }
             // With no writable folder, the user must browse, so Next stays off until then.
-            if (found)
+            if (noFolderPicked)
             {
                 this.method = METHOD_ELSEWHERE;
-                disableNexCallback();
+                disableNextCallback();
             }
         }
 
@@ -201,7 +200,7 @@ namespace Fuu.Forms
             if (onlineFirmwares == null || onlineFirmwares.Count == 0)
             {
                 FuuUtils.ShowError("Error, no firmwares were found!", "Error", MessageBoxIcon.Hand);
-                disableNexCallback();
+                disableNextCallback();
                 return;
             }
 
@@ -282,24 +281,24 @@ namespace Fuu.Forms
         {
             method = METHOD_ELSEWHERE;
             // An empty custom path keeps Next disabled until a folder is browsed.
-            outputPath = lblWhere.Text.Trim().Equals("") ? "" : lblWhere.Text.Trim();
+            outputPath = lblWhere.Text.Trim();
             if (outputPath.Trim().Equals(""))
             {
-                disableNexCallback();
+                disableNextCallback();
             }
             else
             {
                 enableNextCallback();
             }
         }
-        private void OpenLabelFolder(string DirectoryName)
+        private void OpenLabelFolder(string directoryName)
         {
             // Missing or empty folders are ignored rather than opened.
-            if (string.IsNullOrEmpty(DirectoryName))
+            if (string.IsNullOrEmpty(directoryName))
                 return;
-            if (Directory.Exists(DirectoryName))
+            if (Directory.Exists(directoryName))
             {
-                FuuUtils.OpenUrl(DirectoryName);
+                FuuUtils.OpenUrl(directoryName);
             }
         }
 
@@ -332,7 +331,7 @@ namespace Fuu.Forms
             }
             // Cancelling clears the custom path and disables Next even if a folder was set before;
             // the saved setting is left as it was.
-            disableNexCallback();
+            disableNextCallback();
             lblWhere.Text = outputPath = "";
         }
     }
