@@ -100,11 +100,6 @@ namespace VeldaNix.PCSC
             }
         }
 
-        public CardBuffer(byte[] bytes)
-        {
-            Bytes = (byte[])bytes.Clone();
-        }
-
         public int Length
         {
             get { return Bytes.Length; }

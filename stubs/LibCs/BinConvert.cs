@@ -16,7 +16,7 @@ namespace VeldaNix.LibCs
                 return "";
             StringBuilder sb = new StringBuilder(a.Length * 2);
             foreach (byte b in a)
-                sb.Append(b.ToString("X2"));
+                sb.Append(ToHex(b));
             return sb.ToString();
         }
     }

@@ -11,17 +11,15 @@ namespace VeldaNix.LibCs
     {
         internal readonly string Name;
         internal readonly Argument HasArg;
-        internal readonly StringBuilder Flag;
         internal readonly int Val;
 
         /// <summary>
-        /// When flag is not null, getopt stores val in it and returns 0 instead of returning val.
+        /// The program passes no flag: getopt returns val.
         /// </summary>
         public LongOpt(string name, Argument hasArg, StringBuilder flag, int val)
         {
             Name = name;
             HasArg = hasArg;
-            Flag = flag;
             Val = val;
         }
     }
@@ -157,7 +155,7 @@ namespace VeldaNix.LibCs
                 found = candidates[0];
                 foreach (LongOpt other in candidates)
                 {
-                    if (other.HasArg != found.HasArg || other.Flag != found.Flag || other.Val != found.Val)
+                    if (other.HasArg != found.HasArg || other.Val != found.Val)
                     {
                         StringBuilder msg = new StringBuilder("option '--" + name + "' is ambiguous; possibilities:");
                         foreach (LongOpt opt in candidates)
@@ -196,12 +194,6 @@ namespace VeldaNix.LibCs
                     break;
             }
 
-            if (found.Flag != null)
-            {
-                found.Flag.Length = 0;
-                found.Flag.Append(found.Val);
-                return 0;
-            }
             return found.Val;
         }
 
